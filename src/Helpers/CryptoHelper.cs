@@ -78,9 +78,6 @@ namespace PdfOptimizer.Helpers
 
         private static bool BilesenlerUyumlu(Dictionary<string, string> keyComponents, Dictionary<string, string> components)
         {
-            if (components == null)
-                return false;
-
             int matching = keyComponents.Count(x => components.TryGetValue(x.Key, out string value) && value == x.Value);
             return matching >= MIN_MATCHING_COMPONENTS;
         }
