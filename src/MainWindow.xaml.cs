@@ -809,9 +809,9 @@ namespace PdfOptimizer
                             }
                             else if (selectedOption == SplitOption.EqualParts)
                             {
-                                // PDF'yi eşit parçalara böl
+                                // PDF'yi eşit parçalara böl; parça sayısı sayfa sayısını aşmaz (boş parça kaydedilemez)
                                 int totalPages = inputDocument.PageCount;
-                                int parts = SplitPartsCount;
+                                int parts = Math.Min(SplitPartsCount, totalPages);
 
                                 Logger.Info($"PDF eşit parçalara bölünüyor: {totalPages} sayfa, {parts} parça");
 
@@ -871,9 +871,9 @@ namespace PdfOptimizer
                         }
                         else if (selectedOption == SplitOption.EqualParts)
                         {
-                            Logger.Info($"PDF {SplitPartsCount} eşit parçaya bölündü: {FileToSplit}");
+                            Logger.Info($"PDF {Math.Min(SplitPartsCount, doc.PageCount)} eşit parçaya bölündü: {FileToSplit}");
                             MessageBox.Show(
-                                $"Dosya başarıyla {SplitPartsCount} eşit parçaya bölündü.",
+                                $"Dosya başarıyla {Math.Min(SplitPartsCount, doc.PageCount)} eşit parçaya bölündü.",
                                 "Bölme Tamamlandı",
                                 MessageBoxButton.OK,
                                 MessageBoxImage.Information);
@@ -1014,7 +1014,7 @@ namespace PdfOptimizer
                             bool success = Helpers.AdvancedPdfCompression.CompressWithITextSharp(
                                 FileToCompress,
                                 saveFileDialog.FileName,
-                                convertToGrayscale: true);
+                                convertToGrayscale: Dispatcher.Invoke(() => ConvertToGrayscaleCheck.IsChecked == true));
 
                             if (!success)
                             {

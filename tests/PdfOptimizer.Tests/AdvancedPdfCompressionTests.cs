@@ -68,6 +68,25 @@ namespace PdfOptimizer.Tests
         }
 
         [Fact]
+        public void CompressWithITextSharp_WithoutGrayscale_KeepsColourImages()
+        {
+            string input = RenkliPdfOlustur(jpeg: true);
+            string output = input + ".out.pdf";
+
+            Assert.True(AdvancedPdfCompression.CompressWithITextSharp(input, output, convertToGrayscale: false));
+
+            PdfReader reader = new PdfReader(output);
+            PdfDictionary xobjects = reader.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject);
+            Assert.NotEmpty(xobjects.Keys);
+            foreach (PdfName name in xobjects.Keys)
+            {
+                PdfDictionary imageDict = (PdfDictionary)PdfReader.GetPdfObject(xobjects.Get(name));
+                Assert.Equal(PdfName.Devicergb, imageDict.GetAsName(PdfName.Colorspace));
+            }
+            reader.Close();
+        }
+
+        [Fact]
         public void CompressWithITextSharp_NotAPdf_ReturnsFalse()
         {
             string input = Path.GetTempFileName();
